@@ -1,0 +1,48 @@
+namespace Sylano.VSN.Cave.Extensions.UnitPlugins
+{
+	using global::System.Collections.Generic;
+
+	using global::Sylano.VSN.Cave.Packeting.ProximityWarning;
+	using global::Sylano.VSN.Infra.Communication.NetPackets;
+	using global::Sylano.VSN.Infra.Interfaces.Communication;
+	using global::Sylano.VSN.Infra.Interfaces.Extension;
+	using global::Sylano.VSN.Infra.Model.Rendering;
+	using global::Sylano.VSN.Infra.ClassExtensions;
+	using global::Sylano.Math3D;
+	using Sylano.VSN.Cave.Extensions.Rendering;
+
+	/// <summary>
+	/// Holds the last warning level and colour received and passes them to the grid compositer.
+	/// </summary>
+	internal class UnitProximityWarningPlugin : IUnitRenderPlugin
+	{
+		private float _factor;
+		private Vector3 _color = Vector3.One;
+		private ProximityWarningCompositerExtension _compositer = new ProximityWarningCompositerExtension();
+		
+		public UnitProximityWarningPlugin(IPacketExchanger packetExchanger)
+		{
+			packetExchanger.RegisterReceiver(this);
+		}
+
+		public IEnumerable<RenderExtension> RenderExtensions => new RenderExtension[0];
+		public IEnumerable<CompositerExtension> CompositerExtensions => new[] { _compositer };
+
+		/// <summary>
+		/// Copies the stored values each time, so a packet that arrives between frames shows on the
+		/// next configuration.
+		/// </summary>
+		public void ConfigureRender()
+		{
+			_compositer.Factor = _factor;
+			_compositer.Color = _color;
+		}
+
+		public void HandleApply(PacketApply packet)
+		{
+			// The value becomes the grid's alpha, so it sets how strongly the warning shows.
+			_factor = packet.value;
+			_color = packet.color.ToVector3();
+		}
+	}
+}
