@@ -7,7 +7,6 @@ using Sylano.VSN.Cave.ViewModel;
 using Sylano.VSN.Infra.Interfaces;
 using Sylano.VSN.Infra.Interfaces.Extension;
 using Sylano.VSN.Infra.Interfaces.Manipulators;
-using Sylano.VSN.Infra.Interfaces.View;
 using Sylano.VSN.Infra.Localization;
 using Sylano.VSN.Infra.Service;
 using Prism.Mvvm;

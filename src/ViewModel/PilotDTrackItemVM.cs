@@ -8,7 +8,6 @@ using System.Windows.Input;
 using Sylano.Math3D;
 using Prism.Mvvm;
 using Prism.Commands;
-using Prism.Events;
 using Sylano.VSN.Infra.Localization;
 using Sylano.VSN.Cave.Model;
 using Sylano.VSN.Cave.Service;

@@ -5,7 +5,6 @@ using System.Windows.Input;
 
 using Prism.Mvvm;
 using Prism.Commands;
-using Prism.Events;
 using Sylano.DTrack;
 using Sylano.VSN.Cave.Model;
 using Sylano.VSN.Cave.Service;

@@ -69,8 +69,8 @@ namespace Sylano.VSN.Cave.Extensions.PilotPlugins
                 {
                     Name = section.GetValue(prefix + Key_Name, string.Empty),
                     Index = section.GetValue(prefix + Key_Index, 0),
-                    TrackerOrientation = (TrackedItemOrientation)section.GetValue(prefix + Key_TrackerOrientation, (int)TrackedItemOrientation.Normal),
-                    Type = (Types)section.GetValue(prefix + Key_Type, (int)Types.Device),
+                    TrackerOrientation = (TrackedItemOrientation)section.GetValue(prefix + Key_TrackerOrientation, (int)TrackedItemOrientation.Y_UP),
+                    Type = (Types)section.GetValue(prefix + Key_Type, (int)Types.Body),
                     PositionAdjust = section.GetVector3(prefix + Key_PosAdjust, Vector3.Zero),
                     OrientationAdjust = section.GetVector2(prefix + Key_OrAdjust, Vector2.Zero),
                     AverageItems = section.GetValue(prefix + Key_Average, 0)

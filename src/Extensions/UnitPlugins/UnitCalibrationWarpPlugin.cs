@@ -2,7 +2,6 @@ using System.Collections.Generic;
 using Sylano.Math3D;
 using Sylano.VSN.Cave.Packeting.Calibration;
 using Sylano.VSN.Cave.RenderCompositers;
-using Sylano.VSN.Infra.Communication.NetPackets;
 using Sylano.VSN.Infra.Interfaces.Communication;
 using Sylano.VSN.Infra.Interfaces.Extension;
 using Sylano.VSN.Infra.Model.Rendering;

@@ -3,7 +3,6 @@ namespace Sylano.VSN.Cave.Extensions.UnitPlugins
 	using global::System.Collections.Generic;
 
 	using global::Sylano.VSN.Cave.Packeting.ProximityWarning;
-	using global::Sylano.VSN.Infra.Communication.NetPackets;
 	using global::Sylano.VSN.Infra.Interfaces.Communication;
 	using global::Sylano.VSN.Infra.Interfaces.Extension;
 	using global::Sylano.VSN.Infra.Model.Rendering;
