@@ -22,7 +22,8 @@ namespace Sylano.VSN.Cave.Tests
             Assert.Equal("Calibration manager", host.Container.Resolve<IPilotPlugin>("Calibration").Name);
             Assert.Equal("Proximity warning", host.Container.Resolve<IPilotGeneralPlugin>("ProximityWarning").Name);
             Assert.Equal("VRPN Head Manipulator", host.Container.Resolve<IHeadManipulator>("VRPN").Name);
-            Assert.Equal("VRPN Interaction Manipulator", host.Container.Resolve<IDeviceManipulator>("VRPN").Name);
+            Assert.Equal("DTrack Interaction Manipulator", host.Container.Resolve<IDeviceManipulator>("DTrack").Name);
+            Assert.Equal("DTrack Head Manipulator", host.Container.Resolve<IHeadManipulator>("DTrack").Name);
             Assert.ThrowsAny<System.Exception>(() => host.Container.Resolve<IUnitRenderPlugin>("Calibration"));
 
             host = new Host(pilot: false, unit: true);

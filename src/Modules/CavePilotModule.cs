@@ -37,6 +37,16 @@ namespace Sylano.VSN.Cave.Modules
             containerRegistry.RegisterNamedSingleton<IPilotGeneralPlugin, PilotVRPNPlugin>(vrpnManagerPluginName);
             containerRegistry.RegisterNamedSingleton<IPilotUISupplier, PilotVRPNPlugin>(vrpnManagerPluginName);
 
+            var dtrackPluginName = "DTrack";
+            containerRegistry.RegisterNamedSingleton<IManipulatorsPreload, DTrackManipulatorsPreload>(dtrackPluginName);
+            containerRegistry.RegisterNamedSingleton<IHeadManipulator, DTrackHeadManipulator>(dtrackPluginName);
+            containerRegistry.RegisterNamedSingleton<IDeviceManipulator, DTrackDeviceManipulator>(dtrackPluginName);
+
+            var dtrackManagerPluginName = "DTrackManager";
+            containerRegistry.RegisterNamedSingleton<IPilotPlugin, PilotDTrackPlugin>(dtrackManagerPluginName);
+            containerRegistry.RegisterNamedSingleton<IPilotGeneralPlugin, PilotDTrackPlugin>(dtrackManagerPluginName);
+            containerRegistry.RegisterNamedSingleton<IPilotUISupplier, PilotDTrackPlugin>(dtrackManagerPluginName);
+
             // The name "Calibration" is also used by the unit module, so pilot and render plugins
             // can be paired by name.
             var warpingPluginName = "Calibration";
