@@ -79,7 +79,8 @@ namespace Vrpn
         }
     }
 
-    public abstract class Remote : IDisposable
+    /// <summary>A remote of one device, raising the reports of type T.</summary>
+    public abstract class Remote<T> : IDisposable where T : EventArgs
     {
         private readonly string _device;
         private int _seen;
@@ -90,55 +91,38 @@ namespace Vrpn
             VrpnDevices.Since(name, ref _seen);
         }
 
+        protected EventHandler<T> Changed;
+
         public bool MuteWarnings { get; set; }
 
         public void Update()
         {
             foreach (var report in VrpnDevices.Since(_device, ref _seen))
-                Raise(report);
+                if (report is T args)
+                    Changed?.Invoke(this, args);
         }
-
-        protected abstract void Raise(EventArgs report);
 
         public void Dispose() { }
     }
 
-    public class TrackerRemote : Remote
+    public class TrackerRemote : Remote<TrackerChangeEventArgs>
     {
         public TrackerRemote(string name) : base(name) { }
 
-        public event EventHandler<TrackerChangeEventArgs> PositionChanged;
-
-        protected override void Raise(EventArgs report)
-        {
-            if (report is TrackerChangeEventArgs args)
-                PositionChanged?.Invoke(this, args);
-        }
+        public event EventHandler<TrackerChangeEventArgs> PositionChanged { add => Changed += value; remove => Changed -= value; }
     }
 
-    public class AnalogRemote : Remote
+    public class AnalogRemote : Remote<AnalogChangeEventArgs>
     {
         public AnalogRemote(string name) : base(name) { }
 
-        public event EventHandler<AnalogChangeEventArgs> AnalogChanged;
-
-        protected override void Raise(EventArgs report)
-        {
-            if (report is AnalogChangeEventArgs args)
-                AnalogChanged?.Invoke(this, args);
-        }
+        public event EventHandler<AnalogChangeEventArgs> AnalogChanged { add => Changed += value; remove => Changed -= value; }
     }
 
-    public class ButtonRemote : Remote
+    public class ButtonRemote : Remote<ButtonChangeEventArgs>
     {
         public ButtonRemote(string name) : base(name) { }
 
-        public event EventHandler<ButtonChangeEventArgs> ButtonChanged;
-
-        protected override void Raise(EventArgs report)
-        {
-            if (report is ButtonChangeEventArgs args)
-                ButtonChanged?.Invoke(this, args);
-        }
+        public event EventHandler<ButtonChangeEventArgs> ButtonChanged { add => Changed += value; remove => Changed -= value; }
     }
 }

@@ -57,11 +57,6 @@ namespace Sylano.VSN.Cave.Tests
 
         private static Vector3 O(string name) => DTrackManager.GetStatus(name).Basis.O;
 
-        private static void AssertNear(Vector3 expected, Vector3 actual)
-        {
-            Assert.Equal(expected.ToString(), actual.ToString());
-        }
-
         [Fact]
         public void TheHeadFollowsItsBody()
         {
@@ -76,9 +71,9 @@ namespace Sylano.VSN.Cave.Tests
             Send("6dcal 2\r\n6d 1 [1 1.000][100 1700 -200 0 90 0][0 0 -1 0 1 0 1 0 0]");
             preload.Update();
             var basis = head.UpdateHeadInShuttleBasis(Basis3.World);
-            AssertNear(new Vector3(0.1f, 1.7f, -0.2f), basis.O);
-            AssertNear(new Vector3(0, 0, -1), basis.U);
-            AssertNear(Vector3.YAxis, basis.V);
+            Host.AssertNear(new Vector3(0.1f, 1.7f, -0.2f), basis.O);
+            Host.AssertNear(new Vector3(0, 0, -1), basis.U);
+            Host.AssertNear(Vector3.YAxis, basis.V);
 
             var saved = new SettingsSection();
             head.SaveSettings(saved);
@@ -99,7 +94,7 @@ namespace Sylano.VSN.Cave.Tests
             Assert.False(device.UpdateDevicePosition(DeviceSide.Left).Visible);
             var right = device.UpdateDevicePosition(DeviceSide.Right);
             Assert.True(right.Visible);
-            AssertNear(new Vector3(0.3f, 1.2f, -0.5f), right.Basis.O);
+            Host.AssertNear(new Vector3(0.3f, 1.2f, -0.5f), right.Basis.O);
 
             var actions = device.UpdateDeviceActions(DeviceSide.Right);
             Assert.Equal(new[] { 1f, 0, 1, 0, 0, 0, 0.5f, -0.25f }, actions.Select(a => a.Value).ToArray());
@@ -125,7 +120,7 @@ namespace Sylano.VSN.Cave.Tests
             Assert.True(DTrackManager.GetStatus("far").Visible);
             Send("6dcal 2\r\n6d 1 [1 1.000][0 2000 0 0 0 0]" + Level);
             Assert.True(DTrackManager.GetStatus("far").Visible);
-            AssertNear(new Vector3(0, 0, 1), O("far"));
+            Host.AssertNear(new Vector3(0, 0, 1), O("far"));
         }
 
         [Fact]
@@ -139,7 +134,7 @@ namespace Sylano.VSN.Cave.Tests
             Send("6dcal 1\r\n6d 1 [0 1.000][0 x 0 0 0 0]" + Level);
             Assert.Equal(DTrackError.UnreadableFrame, DTrackManager.LastErrorMessage);
             Assert.True(changes > 0);
-            AssertNear(new Vector3(0, 2, 0), O("hat"));
+            Host.AssertNear(new Vector3(0, 2, 0), O("hat"));
 
             DTrackManager.Update();
             Assert.Equal(DTrackError.NoData, DTrackManager.LastErrorMessage);
@@ -152,11 +147,11 @@ namespace Sylano.VSN.Cave.Tests
             const string turned = "6dcal 3\r\n6d 1 [0 1.000][0 0 0 0 90 0][0 0 -1 0 1 0 1 0 0]";
             item.SetHorizonCommand.Execute(null);
             Send(turned);
-            AssertNear(Vector3.XAxis, DTrackManager.GetStatus("tilted").Basis.U);
+            Host.AssertNear(Vector3.XAxis, DTrackManager.GetStatus("tilted").Basis.U);
 
             item.ClearHorizonCommand.Execute(null);
             Send(turned);
-            AssertNear(new Vector3(0, 0, -1), DTrackManager.GetStatus("tilted").Basis.U);
+            Host.AssertNear(new Vector3(0, 0, -1), DTrackManager.GetStatus("tilted").Basis.U);
 
             Assert.True(SpinWait.SpinUntil(() => item.Indices.Count() == 3, 2000));
             Assert.True(item.CBEnab);

@@ -37,6 +37,12 @@ namespace Sylano.VSN.Cave.Tests
                 module.OnInitialized(Container);
         }
 
+        /// <summary>Equal to the thousandth, as Vector3 prints.</summary>
+        public static void AssertNear(Vector3 expected, Vector3 actual)
+        {
+            Assert.Equal(expected.ToString(), actual.ToString());
+        }
+
         private static Window Wall(Vector3 bottomLeft, Vector3 width)
         {
             return new Window(1920, 1080) { BottomLeftCorner = bottomLeft, WidthVector = width, HeightVector = new Vector3(0, 1.6875f, 0) };

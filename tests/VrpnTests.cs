@@ -37,11 +37,6 @@ namespace Sylano.VSN.Cave.Tests
             VrpnDevices.ReportTracker(device, sensor, x, y, z, 0, 0, qz, qw);
         }
 
-        private static void AssertNear(Vector3 expected, Vector3 actual)
-        {
-            Assert.Equal(expected.ToString(), actual.ToString());
-        }
-
         [Fact]
         public void TheHeadFollowsItsTrackerAndStaysWhenTheObjectIsUnknown()
         {
@@ -55,7 +50,7 @@ namespace Sylano.VSN.Cave.Tests
             Report("glasses@localhost", 0.1f, 1.7f, -0.2f);
             preload.Update();
             var current = Basis3.World;
-            AssertNear(new Vector3(0.1f, 1.7f, -0.2f), head.UpdateHeadInShuttleBasis(current).O);
+            Host.AssertNear(new Vector3(0.1f, 1.7f, -0.2f), head.UpdateHeadInShuttleBasis(current).O);
 
             section.SetValue("objectName", "nobody");
             head.LoadSettings(section);
@@ -79,10 +74,10 @@ namespace Sylano.VSN.Cave.Tests
             VrpnDevices.ReportButton("wand@localhost", 2, true);
             VrpnDevices.ReportAnalog("wand@localhost", 0.6, 0.8);
 
-            AssertNear(new Vector3(-0.3f, 1.1f, -0.4f), device.UpdateDevicePosition(DeviceSide.Left).Basis.O);
+            Host.AssertNear(new Vector3(-0.3f, 1.1f, -0.4f), device.UpdateDevicePosition(DeviceSide.Left).Basis.O);
             var right = device.UpdateDevicePosition(DeviceSide.Right);
             Assert.True(right.Visible);
-            AssertNear(new Vector3(0.3f, 1.2f, -0.5f), right.Basis.O);
+            Host.AssertNear(new Vector3(0.3f, 1.2f, -0.5f), right.Basis.O);
 
             var actions = device.UpdateDeviceActions(DeviceSide.Right);
             Assert.Equal(new[] { DeviceManipulatorAction.Button, DeviceManipulatorAction.AnalogX, DeviceManipulatorAction.AnalogY }, actions.Select(a => a.Action).ToArray());
@@ -91,7 +86,7 @@ namespace Sylano.VSN.Cave.Tests
 
             var objects = device.UpdateObjectsPositions();
             Assert.Equal("left", objects.Single().Id);
-            AssertNear(new Vector3(-0.3f, 1.1f, -0.4f), objects.Single().Basis.O);
+            Host.AssertNear(new Vector3(-0.3f, 1.1f, -0.4f), objects.Single().Basis.O);
 
             var saved = new SettingsSection();
             device.SaveSettings(saved);
@@ -106,13 +101,13 @@ namespace Sylano.VSN.Cave.Tests
             Report("old@localhost", 2, 2, 2, sensor: 2);
             Report("old@localhost", 3, 3, 3, sensor: 3);
             VRPNManager.Update();
-            AssertNear(new Vector3(2, 2, 2), VRPNManager.GetStatus("hand").Basis.O);
+            Host.AssertNear(new Vector3(2, 2, 2), VRPNManager.GetStatus("hand").Basis.O);
 
             item.TrackerServer = "new@localhost";
             Report("old@localhost", 4, 4, 4, sensor: 2);
             Report("new@localhost", 5, 5, 5, sensor: 2);
             VRPNManager.Update();
-            AssertNear(new Vector3(5, 5, 5), VRPNManager.GetStatus("hand").Basis.O);
+            Host.AssertNear(new Vector3(5, 5, 5), VRPNManager.GetStatus("hand").Basis.O);
         }
 
         [Fact]
@@ -128,12 +123,12 @@ namespace Sylano.VSN.Cave.Tests
                 [TrackedItemOrientation.Z_UP_Y_RIGHT] = new Vector3(2, 3, 1),
             };
             foreach (var pair in expected)
-                AssertNear(pair.Value, new Basis3(CommonItemOperations.MatrixFromOrientedPositionQuaternion(position, new Vector4(0, 0, 0, 1), pair.Key)).O);
+                Host.AssertNear(pair.Value, new Basis3(CommonItemOperations.MatrixFromOrientedPositionQuaternion(position, new Vector4(0, 0, 0, 1), pair.Key)).O);
 
             // A quarter turn about the tracker's Z, its up, is a quarter turn about Y.
             var turned = new Basis3(CommonItemOperations.MatrixFromOrientedPositionQuaternion(position, new Vector4(0, 0, S, S), TrackedItemOrientation.Z_UP_X_RIGHT));
-            AssertNear(new Vector3(0, 0, -1), turned.U);
-            AssertNear(Vector3.YAxis, turned.V);
+            Host.AssertNear(new Vector3(0, 0, -1), turned.U);
+            Host.AssertNear(Vector3.YAxis, turned.V);
         }
 
         [Fact]
@@ -181,17 +176,17 @@ namespace Sylano.VSN.Cave.Tests
             Report("tilted@localhost", 1, 2, 3, qz: S, qw: S);
             VRPNManager.Update();
             var levelled = VRPNManager.GetStatus("tilted").Basis;
-            AssertNear(Vector3.XAxis, levelled.U);
-            AssertNear(new Vector3(1, 2, 3), levelled.O);
+            Host.AssertNear(Vector3.XAxis, levelled.U);
+            Host.AssertNear(new Vector3(1, 2, 3), levelled.O);
 
             Report("tilted@localhost", 1, 2, 3, qz: S, qw: S);
             VRPNManager.Update();
-            AssertNear(Vector3.XAxis, VRPNManager.GetStatus("tilted").Basis.U);
+            Host.AssertNear(Vector3.XAxis, VRPNManager.GetStatus("tilted").Basis.U);
 
             item.ClearHorizonCommand.Execute(null);
             Report("tilted@localhost", 1, 2, 3, qz: S, qw: S);
             VRPNManager.Update();
-            AssertNear(Vector3.YAxis, VRPNManager.GetStatus("tilted").Basis.U);
+            Host.AssertNear(Vector3.YAxis, VRPNManager.GetStatus("tilted").Basis.U);
         }
     }
 }
