@@ -15,8 +15,6 @@ namespace Sylano.Math3D
         public static Vector2 Zero => new Vector2(0, 0);
 
         public static Vector2 operator +(Vector2 a, Vector2 b) => new Vector2(a.X + b.X, a.Y + b.Y);
-
-        public override string ToString() => $"({X}, {Y})";
     }
 
     public struct Vector3
@@ -62,8 +60,6 @@ namespace Sylano.Math3D
         public float W { get; set; }
 
         public Vector4(float x, float y, float z, float w) { X = x; Y = y; Z = z; W = w; }
-
-        public override string ToString() => $"({X}, {Y}, {Z}, {W})";
     }
 
     public class Matrix4

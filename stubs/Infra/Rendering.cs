@@ -13,39 +13,20 @@ namespace Sylano.VSN.Infra.Model.Rendering
 
     public class RenderEngineShader
     {
-        internal RenderEngineShader(string vertexShader, string fragmentShader)
-        {
-            VertexShader = vertexShader;
-            FragmentShader = fragmentShader;
-        }
-
-        public string VertexShader { get; }
-        public string FragmentShader { get; }
         public Dictionary<string, object> Uniforms { get; } = new Dictionary<string, object>();
-        public bool Destroyed { get; private set; }
 
         public void UpdateUniformValue(string name, Math3D.Matrix4 value) => Uniforms[name] = value;
         public void UpdateUniformValue(string name, Math3D.Vector4 value) => Uniforms[name] = value;
         public void UpdateUniformValue(string name, Math3D.Vector3 value) => Uniforms[name] = value;
 
-        public void Destroy() => Destroyed = true;
+        public void Destroy() { }
     }
 
     public class RenderEngineMesh
     {
-        internal RenderEngineMesh(float[] vertices, ushort[] indices)
-        {
-            Vertices = vertices;
-            Indices = indices;
-        }
-
-        public float[] Vertices { get; }
-        public ushort[] Indices { get; }
-        public bool Destroyed { get; private set; }
-
         public void PrepareVertexAttribute(RenderEngineShader shader, string name, int size, int offset) { }
 
-        public void Destroy() => Destroyed = true;
+        public void Destroy() { }
     }
 
     public abstract class RenderExtension
@@ -107,9 +88,9 @@ namespace Sylano.VSN.Infra.Interfaces.Rendering
 
         public List<Draw> Draws { get; } = new List<Draw>();
 
-        public RenderEngineShader CreateShader(string vertexShader, string fragmentShader) => new RenderEngineShader(vertexShader, fragmentShader);
+        public RenderEngineShader CreateShader(string vertexShader, string fragmentShader) => new RenderEngineShader();
 
-        public RenderEngineMesh CreateMesh(float[] vertices, ushort[] indices, bool isStatic) => new RenderEngineMesh(vertices, indices);
+        public RenderEngineMesh CreateMesh(float[] vertices, ushort[] indices, bool isStatic) => new RenderEngineMesh();
 
         public void InstallShader(RenderEngineShader shader) => _installed = shader;
 
