@@ -129,6 +129,12 @@ namespace Sylano.VSN.Cave.Tests
             var turned = new Basis3(CommonItemOperations.MatrixFromOrientedPositionQuaternion(position, new Vector4(0, 0, S, S), TrackedItemOrientation.Z_UP_X_RIGHT));
             Host.AssertNear(new Vector3(0, 0, -1), turned.U);
             Host.AssertNear(Vector3.YAxis, turned.V);
+
+            // Z_UP_Y_LEFT turns the identity a quarter about Y, with axes of unit length.
+            var yLeft = new Basis3(CommonItemOperations.MatrixFromOrientedPositionQuaternion(position, new Vector4(0, 0, 0, 1), TrackedItemOrientation.Z_UP_Y_LEFT));
+            Host.AssertNear(new Vector3(0, 0, -1), yLeft.U);
+            Host.AssertNear(Vector3.YAxis, yLeft.V);
+            Host.AssertNear(Vector3.XAxis, yLeft.W);
         }
 
         [Fact]

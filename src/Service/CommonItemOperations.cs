@@ -11,7 +11,7 @@ namespace Sylano.VSN.Cave.Service
 	/// </summary>
 	internal static class CommonItemOperations
 	{
-		private const float S_3_2 = 0.86602540378f; // Sqrt(3) / 2 = 1.7320508 / 2
+		private const float S_2_2 = 0.70710678f; // Sqrt(2) / 2 = 1.4142136 / 2
 
 		/// <summary>
 		/// Remaps the tracker's axes into the application's Y-up axes, then builds translation
@@ -34,18 +34,18 @@ namespace Sylano.VSN.Cave.Service
 
 				case TrackedItemOrientation.Z_UP_Y_LEFT:
 					position = new Vector3(-position.Y, position.Z, -position.X);
-					// Both Y variants mix the quaternion components with Sqrt(3)/2 before
+					// Both Y variants mix the quaternion components with Sqrt(2)/2 before
 					// swizzling, so the result also carries an extra fixed rotation and not only
 					// an axis swap.
-					quaternion = new Vector4(S_3_2 * (quaternion.Y + quaternion.X), S_3_2 * (quaternion.Y - quaternion.X),
-																	 S_3_2 * (quaternion.W + quaternion.Z), S_3_2 * (quaternion.W - quaternion.Z));
+					quaternion = new Vector4(S_2_2 * (quaternion.Y + quaternion.X), S_2_2 * (quaternion.Y - quaternion.X),
+																	 S_2_2 * (quaternion.W + quaternion.Z), S_2_2 * (quaternion.W - quaternion.Z));
 					quaternion = new Vector4(-quaternion.Y, quaternion.Z, -quaternion.X, quaternion.W);
 					break;
 
 				case TrackedItemOrientation.Z_UP_Y_RIGHT:
 					position = new Vector3(position.Y, position.Z, position.X);
-					quaternion = new Vector4(S_3_2 * (quaternion.X - quaternion.Y), S_3_2 * (quaternion.X + quaternion.Y),
-																	 S_3_2 * (quaternion.Z - quaternion.W), S_3_2 * (quaternion.W + quaternion.Z));
+					quaternion = new Vector4(S_2_2 * (quaternion.X - quaternion.Y), S_2_2 * (quaternion.X + quaternion.Y),
+																	 S_2_2 * (quaternion.Z - quaternion.W), S_2_2 * (quaternion.W + quaternion.Z));
 					quaternion = new Vector4(quaternion.Y, quaternion.Z, quaternion.X, quaternion.W);
 					break;
 			}
