@@ -1,6 +1,7 @@
 // Replacement for Sylano.DTrack, the maker's DTrack reader: listens for DTrack's ASCII output on a
 // UDP port and parses the newest frame's 6dcal, 6d and 6df2 lines.
 using System;
+using System.Diagnostics;
 using System.Globalization;
 using System.Linq;
 using System.Net;
@@ -37,7 +38,8 @@ namespace Sylano.DTrack
     public class DTrackReader
     {
         private readonly UdpClient _socket;
-        private DTrackError _lastError = DTrackError.None;
+        private readonly Stopwatch _sinceDatagram = new Stopwatch();
+        private DTrackError _lastError = DTrackError.NoData;
 
         public DTrackReader(int port)
         {
@@ -63,7 +65,8 @@ namespace Sylano.DTrack
 
         /// <summary>
         /// Takes every datagram waiting, without blocking, and reads the newest. With none, the last
-        /// frame stays.
+        /// frame and error stay: DTrack sends at its own rate, so only a second without a datagram
+        /// is NoData.
         /// </summary>
         public void Read()
         {
@@ -74,9 +77,11 @@ namespace Sylano.DTrack
 
             if (newest == null)
             {
-                LastError = DTrackError.NoData;
+                if (_sinceDatagram.ElapsedMilliseconds > 1000)
+                    LastError = DTrackError.NoData;
                 return;
             }
+            _sinceDatagram.Restart();
 
             try
             {

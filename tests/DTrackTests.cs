@@ -43,7 +43,7 @@ namespace Sylano.VSN.Cave.Tests
             return item;
         }
 
-        /// <summary>Sends one frame and runs frames until the manager has read it.</summary>
+        /// <summary>Sends one frame, which loopback hands over at once, and runs frames until the manager has read one.</summary>
         private void Send(string frame)
         {
             var bytes = Encoding.ASCII.GetBytes("fr 7\r\n" + frame + "\r\n");
@@ -127,15 +127,22 @@ namespace Sylano.VSN.Cave.Tests
         public void AnUnreadableFrameSetsTheErrorAndKeepsTheLastFrame()
         {
             AddItem(new DTrackItemConfig { Name = "hat", Type = Types.Body, Index = 0 });
+            var device = _host.Container.Resolve<IDeviceManipulator>("DTrack");
             int changes = 0;
             DTrackManager.LastErrorChanged += (sender, e) => changes++;
             Send("6dcal 1\r\n6d 1 [0 1.000][0 2000 0 0 0 0]" + Level);
+            // The left hand reads DTrack again in the same host frame and finds no new datagram.
+            device.UpdateDevicePosition(DeviceSide.Left);
+            Assert.Equal(DTrackError.None, DTrackManager.LastErrorMessage);
+            Assert.Equal(1, changes);
 
             Send("6dcal 1\r\n6d 1 [0 1.000][0 x 0 0 0 0]" + Level);
+            DTrackManager.Update();
             Assert.Equal(DTrackError.UnreadableFrame, DTrackManager.LastErrorMessage);
-            Assert.True(changes > 0);
+            Assert.Equal(2, changes);
             Host.AssertNear(new Vector3(0, 2, 0), O("hat"));
 
+            Thread.Sleep(1100);
             DTrackManager.Update();
             Assert.Equal(DTrackError.NoData, DTrackManager.LastErrorMessage);
         }
