@@ -31,11 +31,12 @@ namespace Sylano.VSN.Cave.Tests
 
         public CalibrationRun()
         {
-            Host.Exchanger.RegisterReceiver(this);
             Unit = Host.Container.Resolve<IUnitRenderPlugin>("Calibration");
             Unit.CompositerExtensions.Single().Init(Renderer);
             var plugin = Host.Container.Resolve<IPilotPlugin>("Calibration");
             _viewModel = (CalibrationVM)plugin.GetType().GetField("_viewModel", BindingFlags.NonPublic | BindingFlags.Instance).GetValue(plugin);
+            // Last, so a packet has reached the unit when Feed sees it.
+            Host.Exchanger.RegisterReceiver(this);
         }
 
         public CalibrationWarpMode Mode => (CalibrationWarpMode)Last.mode;
@@ -72,7 +73,8 @@ namespace Sylano.VSN.Cave.Tests
         public void Start()
         {
             GamepadDevice.Queue(new GamepadStatus { IsButtonStart = true });
-            Assert.True(SpinWait.SpinUntil(() => Host.Application.AppliedWarpings.Count == Windows.Length, 2000), "calibration did not finish");
+            // The background is restored last of what a test sees.
+            Assert.True(SpinWait.SpinUntil(() => Host.Application.AppliedRenderConfigurations.Count == 2, 2000), "calibration did not finish");
         }
     }
 }

@@ -1,5 +1,6 @@
 // Stand-in for the host's gamepad. The device is not rebuilt: a test or the example queues statuses,
-// and Update() hands out the next one, null when none is waiting.
+// and Update() hands out the next one, null when none is waiting. Statuses go to the gamepad last
+// initialized, so a late tick of an earlier one gets none.
 using System.Collections.Concurrent;
 
 namespace Sylano.VSN.Infra.Devices
@@ -25,11 +26,12 @@ namespace Sylano.VSN.Infra.Devices
 
     public class GamepadDevice
     {
-        private static readonly ConcurrentQueue<GamepadStatus> _statuses = new ConcurrentQueue<GamepadStatus>();
+        private static GamepadDevice _current;
+        private readonly ConcurrentQueue<GamepadStatus> _statuses = new ConcurrentQueue<GamepadStatus>();
 
-        public static void Queue(GamepadStatus status) => _statuses.Enqueue(status);
+        public static void Queue(GamepadStatus status) => _current._statuses.Enqueue(status);
 
-        public void Init(int index) { }
+        public void Init(int index) => _current = this;
 
         public GamepadStatus Update() => _statuses.TryDequeue(out var status) ? status : null;
 
