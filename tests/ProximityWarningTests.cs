@@ -93,8 +93,12 @@ namespace Sylano.VSN.Cave.Tests
             Assert.True(SpinWait.SpinUntil(() => Frame().Length == 0, 2000));
 
             ViewModel.Active = false;
-            Thread.Sleep(50);
-            int sent = _sent.Count;
+            int sent;
+            do
+            {
+                sent = _sent.Count;
+                Thread.Sleep(100);
+            } while (_sent.Count != sent);  // a tick still running sends once more
             HeadAt(-1.5f + 0.2f);
             Thread.Sleep(100);
             Assert.Equal(sent, _sent.Count);
