@@ -64,6 +64,11 @@ namespace Sylano.VSN.Cave.Tests
             Assert.Equal(0.5f, color.W, 3);
             Assert.Equal(BlendState.StraightAlpha, draws[0].Parameters.BlendState);
             Assert.Equal(new Vector4(0.2f, 0, 0.2f, 1), draws[1].Uniforms["data"]);
+
+            HeadAt(-1.5f + 0.05f);          // nearer than 15 cm: the full grid, and no more
+            float Alpha() => ((Vector4)Frame()[0].Uniforms["color"]).W;
+            Assert.True(SpinWait.SpinUntil(() => Alpha() > 0.9f, 2000));
+            Assert.Equal(1f, Alpha(), 3);
             ViewModel.Active = false;
         }
 

@@ -139,7 +139,7 @@ namespace Sylano.VSN.Cave.Extensions.PilotPlugins
             // Negative distances from a plane are clamped to 0.
             distance = Math.Max(0f, distance);
 
-            var normalized = 1f - Math.Min(1f, (distance - _viewModel.MaxDistance) / (_viewModel.MinDistance - _viewModel.MaxDistance));
+            var normalized = 1f - Math.Max(0f, Math.Min(1f, (distance - _viewModel.MaxDistance) / (_viewModel.MinDistance - _viewModel.MaxDistance)));
             // Every wall receives the same colour and strength, based on the single nearest wall.
             foreach(var window in Core.State.Windows)
             {
