@@ -108,6 +108,11 @@ namespace Sylano.VSN.Cave.Tests
             Report("new@localhost", 5, 5, 5, sensor: 2);
             VRPNManager.Update();
             Host.AssertNear(new Vector3(5, 5, 5), VRPNManager.GetStatus("hand").Basis.O);
+
+            var unset = AddItem(new VRPNItemConfig { Name = "unset" });
+            unset.AnalogSeparate = true;    // no tracker server yet to derive a separate one from
+            unset.ButtonSeparate = true;
+            Assert.True(unset.AnalogDisabled && unset.ButtonDisabled);
         }
 
         [Fact]

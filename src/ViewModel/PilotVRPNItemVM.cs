@@ -135,8 +135,7 @@ namespace Sylano.VSN.Cave.ViewModel
 			get { return (Model.TrackerServer?.Length > 0 && Model.AnalogServer == Model.TrackerServer); }
 			set
 			{
-				// A null tracker server passes this guard, because null?.Length == 0 is false.
-				if (!value || Model.TrackerServer?.Length == 0)
+				if (!value || String.IsNullOrEmpty(Model.TrackerServer))
 					return;
 
 				Model.AnalogServer = Model.TrackerServer;
@@ -151,7 +150,7 @@ namespace Sylano.VSN.Cave.ViewModel
 			get { return (Model.AnalogServer != null && Model.AnalogServer != Model.TrackerServer); }
 			set
 			{
-				if (!value || Model.TrackerServer?.Length == 0)
+				if (!value || String.IsNullOrEmpty(Model.TrackerServer))
 					return;
 
 				// Goes through the AnalogServer setter so its notifications fire, then raises
@@ -200,7 +199,7 @@ namespace Sylano.VSN.Cave.ViewModel
 			get { return (Model.ButtonServer?.Length > 0 && Model.ButtonServer == Model.TrackerServer); }
 			set
 			{
-                if (!value || Model.TrackerServer?.Length == 0)
+                if (!value || String.IsNullOrEmpty(Model.TrackerServer))
 					return;
 
 				Model.ButtonServer = Model.TrackerServer;
@@ -215,7 +214,7 @@ namespace Sylano.VSN.Cave.ViewModel
 			get { return (Model.ButtonServer != null && Model.ButtonServer != Model.TrackerServer); }
 			set
 			{
-				if (!value || Model.TrackerServer?.Length == 0)
+				if (!value || String.IsNullOrEmpty(Model.TrackerServer))
 					return;
 
 				// Like analog, the separate mode derives a server name that differs from the
