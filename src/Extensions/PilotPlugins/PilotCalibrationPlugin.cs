@@ -76,9 +76,9 @@ namespace Sylano.VSN.Cave.Extensions.PilotPlugins
             PacketExchanger = packetExchanger;
 
             _viewModel.WarpingStarted += (s, e) => { StartWindowsWarping(); };
-            // The elapsed handler drives all gamepad editing; it runs only between _timer.Start in
-            // StartWindowsWarping and _timer.Stop in FinishWindowWarping.
-            _timer.Elapsed += (s, e) => { HandleGamepadWarping(_gamepad.Update()); };
+            // The elapsed handler drives all gamepad editing, one tick at a time; it acts only
+            // between _timer.Start in StartWindowsWarping and _timer.Stop in FinishWindowWarping.
+            _timer.Elapsed += (s, e) => { lock (_timer) if (_timer.Enabled) HandleGamepadWarping(_gamepad.Update()); };
         }
 
         #region IPilotPlugin
