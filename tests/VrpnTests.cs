@@ -143,13 +143,13 @@ namespace Sylano.VSN.Cave.Tests
         }
 
         [Fact]
-        public void AveragingKeepsOneFewerPoseThanAsked()
+        public void AveragingKeepsTheLastPosesAsked()
         {
             var averager = new List<Basis3>();
             Basis3 At(float x) => new Basis3(Vector3.XAxis, Vector3.YAxis, Vector3.ZAxis, new Vector3(x, 0, 0));
             Assert.Equal(0, CommonItemOperations.PushAndAverageBasis(At(0), averager, 3).O.X);
             Assert.Equal(1, CommonItemOperations.PushAndAverageBasis(At(2), averager, 3).O.X);
-            Assert.Equal(3, CommonItemOperations.PushAndAverageBasis(At(4), averager, 3).O.X);
+            Assert.Equal(2, CommonItemOperations.PushAndAverageBasis(At(4), averager, 3).O.X);
             Assert.Equal(9, CommonItemOperations.PushAndAverageBasis(At(9), new List<Basis3> { At(1) }, 1).O.X);
 
             AddItem(new VRPNItemConfig { Name = "smooth", TrackerServer = "smooth@localhost", AverageItems = 3 });
@@ -157,7 +157,7 @@ namespace Sylano.VSN.Cave.Tests
             Report("smooth@localhost", 2, 0, 0);
             Report("smooth@localhost", 4, 0, 0);
             VRPNManager.Update();
-            Assert.Equal(3, VRPNManager.GetStatus("smooth").Basis.O.X, 4);
+            Assert.Equal(2, VRPNManager.GetStatus("smooth").Basis.O.X, 4);
         }
 
         [Fact]

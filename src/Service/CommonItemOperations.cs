@@ -77,9 +77,9 @@ namespace Sylano.VSN.Cave.Service
 			// list.
 			averager.Add(item);
 
-			// The list keeps averageItems - 1 entries, so averageItems = 5 averages the last 4
-			// poses. With averageItems of 1 or less it empties and the raw item is returned.
-			while (averager.Count >= averageItems)
+			// The list keeps averageItems entries, so averageItems = 5 averages the last 5 poses.
+			// With averageItems of 0 or less it empties and the raw item is returned.
+			while (averager.Count > averageItems)
 			{
 				averager.RemoveAt(0);
 				if (averager.Count == 0)
