@@ -55,12 +55,15 @@ namespace Sylano.VSN.Cave.Service
 		}
 		internal static void UnOrientItem(string name)
 		{
-			var local_item = (from item in _items
-												where item.Config.Name == name
-												select item.Config).FirstOrDefault();
+			lock (_mutex)
+			{
+				var local_item = (from item in _items
+													where item.Config.Name == name
+													select item.Config).FirstOrDefault();
 
-			if (local_item != null)
-				local_item.TrackerHorizon = Matrix4.Identity;
+				if (local_item != null)
+					local_item.TrackerHorizon = Matrix4.Identity;
+			}
 		}
 
 		internal static void AddItem(VRPNItemConfig itemConfig)
