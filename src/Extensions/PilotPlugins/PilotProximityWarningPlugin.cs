@@ -48,8 +48,8 @@ namespace Sylano.VSN.Cave.Extensions.PilotPlugins
             // Runs off the UI thread and reads Core.State and the view model without locking.
             _timer.Elapsed += (s, e) => ComputeHeadWindowsDistances();
 
-            // The timer runs only while the view model is active; toggling Active is the only
-            // thing that starts or stops the warnings.
+            // The timer runs only while the view model is active; Shutdown stops it and Startup
+            // starts it again if the view model is still active.
             _viewModel.ActiveChanged += (s, e) =>
             {
                 if (_viewModel.Active)
@@ -81,12 +81,12 @@ namespace Sylano.VSN.Cave.Extensions.PilotPlugins
 
         public void Startup()
         {
-            // Nothing to do on startup
+            _timer.Enabled = _viewModel.Active;
         }
 
         public void Shutdown()
         {
-            // Nothing to do on shutdown
+            _timer.Stop();
         }
 
         #endregion
