@@ -186,14 +186,15 @@ namespace Sylano.VSN.Cave.ViewModel
         {
             get
             {
-                if (_lastStatus == null)
+                var status = _lastStatus;
+                if (status == null)
                     return String.Empty;
 
                 // Angles are between the basis W axis and world Z and Y, converted from radians to
                 // degrees for display.
-                return TranslateEngine.GetString("VSNCave", "STR_Position") + " " + _lastStatus.Basis.O.ToString() + "\n" +
-                    TranslateEngine.GetString("VSNCave", "STR_GroundAngle") + String.Format(" {0}\n", MathHelper.RadianToDegree(_lastStatus.Basis.W.Angle(Vector3.ZAxis))) +
-                    TranslateEngine.GetString("VSNCave", "STR_PitchOrientation") + String.Format(" {0}", MathHelper.RadianToDegree(_lastStatus.Basis.W.Angle(Vector3.YAxis)));
+                return TranslateEngine.GetString("VSNCave", "STR_Position") + " " + status.Basis.O.ToString() + "\n" +
+                    TranslateEngine.GetString("VSNCave", "STR_GroundAngle") + String.Format(" {0}\n", MathHelper.RadianToDegree(status.Basis.W.Angle(Vector3.ZAxis))) +
+                    TranslateEngine.GetString("VSNCave", "STR_PitchOrientation") + String.Format(" {0}", MathHelper.RadianToDegree(status.Basis.W.Angle(Vector3.YAxis)));
             }
         }
 

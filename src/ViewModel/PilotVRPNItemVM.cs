@@ -290,12 +290,13 @@ namespace Sylano.VSN.Cave.ViewModel
 		{
 			get
 			{
-				if (_lastStatus == null)
+				var status = _lastStatus;
+				if (status == null)
 					return String.Empty;
 
-				return TranslateEngine.GetString("VSNCave","STR_Position") + " " + _lastStatus.Basis.O.ToString() + "\n" +
-					TranslateEngine.GetString("VSNCave", "STR_GroundAngle") + String.Format(" {0}\n", MathHelper.RadianToDegree(_lastStatus.Basis.W.Angle(Vector3.ZAxis))) +
-					TranslateEngine.GetString("VSNCave", "STR_PitchOrientation") + String.Format(" {0}", MathHelper.RadianToDegree(_lastStatus.Basis.W.Angle(Vector3.YAxis)));
+				return TranslateEngine.GetString("VSNCave","STR_Position") + " " + status.Basis.O.ToString() + "\n" +
+					TranslateEngine.GetString("VSNCave", "STR_GroundAngle") + String.Format(" {0}\n", MathHelper.RadianToDegree(status.Basis.W.Angle(Vector3.ZAxis))) +
+					TranslateEngine.GetString("VSNCave", "STR_PitchOrientation") + String.Format(" {0}", MathHelper.RadianToDegree(status.Basis.W.Angle(Vector3.YAxis)));
 			}
 		}
 
@@ -304,8 +305,9 @@ namespace Sylano.VSN.Cave.ViewModel
 			get
 			{
 				// The status is expected to carry at least two analog values.
-				if (_lastStatus == null) return String.Empty;
-				else return TranslateEngine.GetString("VSNCave", "STR_Analog") + $" {_lastStatus.Analogs[0]} / {_lastStatus.Analogs[1]}";
+				var status = _lastStatus;
+				if (status == null) return String.Empty;
+				else return TranslateEngine.GetString("VSNCave", "STR_Analog") + $" {status.Analogs[0]} / {status.Analogs[1]}";
 			}
 		}
 
@@ -315,14 +317,15 @@ namespace Sylano.VSN.Cave.ViewModel
 			{
 				Func<bool, string> boolToNumber = (value) => (value ? "1" : "0");
 
-				if (_lastStatus == null)
+				var status = _lastStatus;
+				if (status == null)
 					return string.Empty;
 
 				string info = String.Empty;
 
 				// Buttons are listed as "[index : 0/1]"; an empty set gives an empty string with
 				// no prefix.
-				foreach (var button in _lastStatus?.Buttons)
+				foreach (var button in status.Buttons)
 				{
 					info += $" [{button.Key} : {boolToNumber(button.Value)}]  ";
 				}
