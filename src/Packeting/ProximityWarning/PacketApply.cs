@@ -10,7 +10,7 @@ namespace Sylano.VSN.Cave.Packeting.ProximityWarning
     [PacketId("{866BEDE7-562A-42D3-AFBE-2E0508A22E22}")]
     struct PacketApply
     {
-        public System.Single value;
+        public float value;
         public rawVector3 color;
     }
 }
