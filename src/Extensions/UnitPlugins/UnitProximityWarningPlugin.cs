@@ -1,13 +1,13 @@
 namespace Sylano.VSN.Cave.Extensions.UnitPlugins
 {
-	using global::System.Collections.Generic;
+	using System.Collections.Generic;
 
-	using global::Sylano.VSN.Cave.Packeting.ProximityWarning;
-	using global::Sylano.VSN.Infra.Interfaces.Communication;
-	using global::Sylano.VSN.Infra.Interfaces.Extension;
-	using global::Sylano.VSN.Infra.Model.Rendering;
-	using global::Sylano.VSN.Infra.ClassExtensions;
-	using global::Sylano.Math3D;
+	using Sylano.VSN.Cave.Packeting.ProximityWarning;
+	using Sylano.VSN.Infra.Interfaces.Communication;
+	using Sylano.VSN.Infra.Interfaces.Extension;
+	using Sylano.VSN.Infra.Model.Rendering;
+	using Sylano.VSN.Infra.ClassExtensions;
+	using Sylano.Math3D;
 	using Sylano.VSN.Cave.Extensions.Rendering;
 
 	/// <summary>
