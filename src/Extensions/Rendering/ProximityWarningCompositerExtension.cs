@@ -33,7 +33,7 @@ namespace Sylano.VSN.Cave.Extensions.Rendering
 		//----------------------------------------------------------------------------
 		public override void Init(IRenderEngine renderEngine)
 		{
-			var vsFilter = "#version 420\r\n" +
+			var vertexShader = "#version 420\r\n" +
 				"in float position;\r\n" +
 				"uniform mat4 MVP;\r\n" +
 				"uniform vec4 data;\r\n" +
@@ -45,7 +45,7 @@ namespace Sylano.VSN.Cave.Extensions.Rendering
 				"  vec2 interpolated = ((1-position) * start) + (position * end);\r\n" +
 				"  gl_Position = MVP * vec4(interpolated, 0.0, 1.0);\r\n" +
 				"}\r\n";
-			var fsFilter = "#version 420\r\n" +
+			var fragmentShader = "#version 420\r\n" +
 				"out vec4 frag_color;\r\n" +
 				"uniform vec4 color;\r\n" +
 				"\r\n" +
@@ -53,7 +53,7 @@ namespace Sylano.VSN.Cave.Extensions.Rendering
 				"{\r\n" +
 				"  frag_color = color;\r\n" +
 				"}\r\n";
-			_shader = renderEngine.CreateShader(vsFilter, fsFilter);
+			_shader = renderEngine.CreateShader(vertexShader, fragmentShader);
 			// Two vertices with positions 0 and 1 serve as interpolation weights; the shader
 			// places them at the start and end passed in "data", so one mesh draws every line.
 			_mesh = renderEngine.CreateMesh(new[] { 0f, 1f }, new ushort[] { 0, 1 }, true);
