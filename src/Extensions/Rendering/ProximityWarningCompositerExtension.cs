@@ -1,8 +1,8 @@
 namespace Sylano.VSN.Cave.Extensions.Rendering
 {
-	using global::Sylano.Math3D;
-	using global::Sylano.VSN.Infra.Interfaces.Rendering;
-	using global::Sylano.VSN.Infra.Model.Rendering;
+	using Sylano.Math3D;
+	using Sylano.VSN.Infra.Interfaces.Rendering;
+	using Sylano.VSN.Infra.Model.Rendering;
 
 	internal class ProximityWarningCompositerExtension : CompositerExtension
 	{
