@@ -207,12 +207,14 @@ namespace Sylano.VSN.Cave.Service
 					// If the slot is beyond what the reader reported, the previous visibility is
 					// kept.
 					if (reader.Bodies == null || GetBodiesCount() <= Config.Index)
-						return; Status.Visible = reader.Bodies[Config.Index].Visible;
+						return;
+					Status.Visible = reader.Bodies[Config.Index].Visible;
 				}
 				if (Config.Type == Model.Types.Flystick)
 				{
 					if (reader.Flysticks == null || GetFlysticksCount() <= Config.Index)
-						return; Status.Visible = reader.Flysticks[Config.Index].Visible;
+						return;
+					Status.Visible = reader.Flysticks[Config.Index].Visible;
 				}
 			}
 
