@@ -51,11 +51,9 @@ namespace Sylano.VSN.Cave.Service
 			// Update keeps writing into it.
 			lock (_mutex)
 			{
-				return (from status in
-									(from item in _items
-									 where item.Config.Name == name
-									 select item.Status)
-								select status).FirstOrDefault();
+				return (from item in _items
+						where item.Config.Name == name
+						select item.Status).FirstOrDefault();
 			}
 		}
 

@@ -31,11 +31,9 @@ namespace Sylano.VSN.Cave.Service
 		{
 			lock (_mutex)
 			{
-				return (from status in
-									(from item in _items
-									 where item.Config.Name == name
-									 select item.Status)
-								select status).FirstOrDefault();
+				return (from item in _items
+						where item.Config.Name == name
+						select item.Status).FirstOrDefault();
 			}
 		}
 
