@@ -82,8 +82,7 @@ namespace Sylano.VSN.Cave.ViewModel
                 // _NbDevice is written by the timer thread, so read it once to keep the range
                 // consistent for this call.
                 var count = _NbDevice;                  // cache the value in a local var
-                return Enumerable.Range(0, count)
-                    .Select(item => item);
+                return Enumerable.Range(0, count);
             }
             // Set accessor is missing resulting in ReadOnly enum
         }
