@@ -392,9 +392,9 @@ namespace Sylano.VSN.Cave.Extensions.PilotPlugins
         /// </summary>
         void ApplyReset()
         {
-            float horizontal = (float)(_currentWindow.ScreenViewport.Width * 0.25f);
+            float horizontal = _currentWindow.ScreenViewport.Width * 0.25f;
             float horizontal2 = horizontal * 3;
-            float vertical = (float)(_currentWindow.ScreenViewport.Height * 0.25f);
+            float vertical = _currentWindow.ScreenViewport.Height * 0.25f;
             float vertical2 = vertical * 3;
 
             _currentWindow.TopLeftWarping = new Vector2(horizontal, vertical);
