@@ -39,7 +39,7 @@ namespace Sylano.VSN.Cave.Extensions.UnitPlugins
 			_compositer.BottomRight = _lastPacket.bottomRight.ToVector2();
 
 			var permanentColor = new Vector3(0.5f, 0.5f, 0.5f);
-			var tempoColor = new Vector3(0.2f, 0.2f, 1.0f);
+			var currentColor = new Vector3(0.2f, 0.2f, 1.0f);
 			var highlightColor = new Vector3(1, 1, 0.2f);
 
 			// Cleared first so that a corner highlight only appears when the mode below names a
@@ -60,11 +60,11 @@ namespace Sylano.VSN.Cave.Extensions.UnitPlugins
 
 			// The active outline starts in blue and the switch then turns only the adjusted edge
 			// or corner yellow; an unknown mode leaves it all blue.
-			_compositer.LeftColor = tempoColor;
-			_compositer.RightColor = tempoColor;
-			_compositer.TopColor = tempoColor;
-			_compositer.BottomColor = tempoColor;
-			_compositer.DiagonalColor = tempoColor;
+			_compositer.LeftColor = currentColor;
+			_compositer.RightColor = currentColor;
+			_compositer.TopColor = currentColor;
+			_compositer.BottomColor = currentColor;
+			_compositer.DiagonalColor = currentColor;
 
 			switch ((CalibrationWarpMode)_lastPacket.mode)
 			{
